@@ -1,0 +1,10 @@
+namespace Peldevio.Afx.Services
+{
+	/// <summary>
+	/// A worker that the service host runs.
+	/// </summary>
+	public interface IExecutable
+	{
+		void Run();
+	}
+}
