@@ -6,6 +6,8 @@ namespace Peldevio.Afx.WinService.Messages
 {
 	public class SmsVodazone : ISmsSender
 	{
+		public static string BaseUrl = "https://api.clickatell.com/http/";
+
 		private string ApiID { get; set; }
 		private string UserName { get; set; }
 		private string Password { get; set; }
@@ -173,7 +175,7 @@ namespace Peldevio.Afx.WinService.Messages
 		{
 			try 
 			{
-				var requestURL = string.Format("https://api.clickatell.com/http/{0}?user={1}&password={2}&api_id={3}", action, UserName, Password, ApiID);
+				var requestURL = string.Format("{0}{1}?user={2}&password={3}&api_id={4}", BaseUrl, action, UserName, Password, ApiID);
 				requestURL += "&" + queryString;
       
 				var request = ((HttpWebRequest)WebRequest.Create(requestURL));
