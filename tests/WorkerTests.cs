@@ -7,6 +7,7 @@ namespace Peldevio.Afx.WinService.Messages.Tests
 	using System.Linq;
 	using System.Net.Mail;
 	using System.Text;
+	using Lesnikowski.Mail;
 	using MimeKit;
 	using MySqlConnector;
 	using netDumbster.smtp;
@@ -116,6 +117,12 @@ namespace Peldevio.Afx.WinService.Messages.Tests
 			Assert.Equal(new[] { "report.txt text/plain 6", "image1.png image/png 8" }, m.Attachments.Select(a => a.FullName + " " + a.MimeType + " " + a.Length));
 			Assert.Equal(new object[] { "Keep", MailPriority.Normal, false, "plain" }, new object[] { receiver.Received[1].Subject, receiver.Received[1].Priority, receiver.Received[1].IsBodyHtml, receiver.Received[1].Body.Trim() });
 			Assert.Single(Directory.GetFiles(Maildir + "cur"));
+		}
+
+		[Fact]
+		public void Pop3Extensions_MapsLowImportanceToLowPriority()
+		{
+			Assert.Equal(MailPriority.Low, Importance.Low.ToPriority());
 		}
 
 		private static string Run(Worker worker, params string[] settings)
