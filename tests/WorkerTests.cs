@@ -60,9 +60,9 @@ namespace Peldevio.Afx.WinService.Messages.Tests
 		[Fact]
 		public void SmsSender_SendsThroughVodazone()
 		{
-			Stubs.ClickatellServer.Main(new[] { "127.0.0.1:18025", "user", "secret", "42", "10" });
+			Stubs.ClickatellServer.Main(new[] { "127.0.0.1:18025", "user", "s&c+t", "42", "10" });
 			SmsVodazone.BaseUrl = "http://127.0.0.1:18025/http/";
-			Sql(@"INSERT INTO dbo.SmsSetting VALUES (1, 1, 'user', 'secret', '42');
+			Sql(@"INSERT INTO dbo.SmsSetting VALUES (1, 1, 'user', 's&c+t', '42');
 				INSERT INTO dbo.Message (MessageID, MessageTypeID, Recipients, MessageText) VALUES (1, 2, '27820000001', 'Hello'), (2, 2, 'nobody', 'Hello')");
 
 			var trace = Run(new SmsSender(), "MaxRetries=3", "RecipientSeparator=,");
@@ -105,7 +105,7 @@ namespace Peldevio.Afx.WinService.Messages.Tests
 			{
 				File.Delete(f);
 			}
-			Deliver("1", "From: Ann <ann@example.com>\nTo: bob@example.com, cy@example.com\nSubject: Report\nImportance: high\nContent-Type: multipart/mixed; boundary=m\n\n--m\nContent-Type: multipart/related; boundary=r\n\n--r\nContent-Type: text/html\n\n<p>Hi</p>\n--r\nContent-Type: image/png\nContent-Transfer-Encoding: base64\n\niVBORw0KGgo=\n--r--\n--m\nContent-Type: text/plain\nContent-Disposition: attachment; filename=report.txt\n\nreport\n--m--\n");
+			Deliver("1", "From: Ann <ann@example.com>\nTo: bob@example.com, cy@example.com\nSubject: Report\nImportance: high\nContent-Type: multipart/mixed; boundary=m\n\n--m\nContent-Type: multipart/related; boundary=r\n\n--r\nContent-Type: text/html\n\n<p>Hi</p>\n--r\nContent-Type: image/png\nContent-Transfer-Encoding: base64\n\niVBORw0KGgo=\n--r--\n--m\nContent-Type: text/plain\nContent-Disposition: attachment; filename=report.txt\n\nreport\n--m\nContent-Disposition: attachment; filename=notes\n\nn\n--m--\n");
 			Deliver("2", "From: dan@example.com\nTo: bob@example.com\nSubject: Keep\n\nplain\n");
 			var receiver = new Receiver();
 
@@ -114,9 +114,10 @@ namespace Peldevio.Afx.WinService.Messages.Tests
 			var m = receiver.Received[0];
 			Assert.Equal(new object[] { "ann@example.com", "bob@example.com,cy@example.com", null, "Report", MailPriority.High, true, "<p>Hi</p>" },
 				new object[] { m.From, m.To, m.CC, m.Subject, m.Priority, m.IsBodyHtml, m.Body.Trim() });
-			Assert.Equal(new[] { "report.txt text/plain 6", "image1.png image/png 8" }, m.Attachments.Select(a => a.FullName + " " + a.MimeType + " " + a.Length));
+			Assert.Equal(new[] { "report.txt text/plain 6", "notes.plain text/plain 1", "image2.png image/png 8" }, m.Attachments.Select(a => a.FullName + " " + a.MimeType + " " + a.Length));
 			Assert.Equal(new object[] { "Keep", MailPriority.Normal, false, "plain" }, new object[] { receiver.Received[1].Subject, receiver.Received[1].Priority, receiver.Received[1].IsBodyHtml, receiver.Received[1].Body.Trim() });
 			Assert.Single(Directory.GetFiles(Maildir + "cur"));
+			Assert.NotNull(Run(new Receiver(), "Host=127.0.0.9", "User=receiver", "Password=secret"));
 		}
 
 		[Fact]

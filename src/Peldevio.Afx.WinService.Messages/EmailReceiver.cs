@@ -64,8 +64,9 @@ namespace Peldevio.Afx.WinService.Messages
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				TraceInfo = ex.Message;
 			}
 			finally
 			{

@@ -64,6 +64,11 @@ namespace Peldevio.Afx.WinService.Messages
 				fileName = mailAttachment.ContentType.TypeName + n;
 			}
 
+			else if (fileName.LastIndexOf('.') < 0)
+			{
+				extension = mailAttachment.ContentType.SubtypeName;
+			}
+
 			else
 			{
 				extension = fileName.Substring(fileName.LastIndexOf('.'), fileName.Length - fileName.LastIndexOf('.'));

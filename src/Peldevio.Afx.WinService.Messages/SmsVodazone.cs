@@ -175,7 +175,7 @@ namespace Peldevio.Afx.WinService.Messages
 		{
 			try 
 			{
-				var requestURL = string.Format("{0}{1}?user={2}&password={3}&api_id={4}", BaseUrl, action, UserName, Password, ApiID);
+				var requestURL = string.Format("{0}{1}?user={2}&password={3}&api_id={4}", BaseUrl, action, Uri.EscapeDataString(UserName ?? ""), Uri.EscapeDataString(Password ?? ""), Uri.EscapeDataString(ApiID ?? ""));
 				requestURL += "&" + queryString;
       
 				var request = ((HttpWebRequest)WebRequest.Create(requestURL));
