@@ -28,6 +28,7 @@ namespace Peldevio.Afx.WinService.Messages
 
 		public void Run()
 		{
+			TraceInfo = null;
 			var pop = new Pop3();
 
 			try
