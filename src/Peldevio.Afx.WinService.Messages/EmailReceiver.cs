@@ -53,7 +53,7 @@ namespace Peldevio.Afx.WinService.Messages
 				{
 					try
 					{
-						var email = global::Lesnikowski.Mail.SimpleMailMessage.Parse(pop.GetMessage(n));
+						var email = SimpleMailMessage.Parse(pop.GetMessage(n));
 						if (OnReceive(email.ToPop3Message()))
 						{
 							pop.DeleteMessage(n);
