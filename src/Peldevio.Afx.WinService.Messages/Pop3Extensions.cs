@@ -10,24 +10,23 @@ namespace Peldevio.Afx.WinService.Messages
 
 	public static class Pop3Extensions
 	{
-		public static Pop3Message ToPop3Message(this SimpleMailMessage pop3Message)
+		public static Pop3Message ToPop3Message(this SimpleMailMessage mail)
 		{
-			var m = new Pop3Message()
+			return new Pop3Message()
 			{
-				Bcc = pop3Message.Bcc.ToStringSafe(),
-				CC = pop3Message.Cc.ToStringSafe(),
-				From = pop3Message.From.ToStringSafe(),
-				ReplyTo = pop3Message.ReplyTo.ToStringSafe(),
-				Sender = pop3Message.Sender.ToStringSafe(),
-				To = pop3Message.To.ToStringSafe(),
-				Priority = pop3Message.Importance.ToPriority(),
-				DateSent = pop3Message.Date,
-				Subject = pop3Message.Subject,
-				IsBodyHtml = (pop3Message.HtmlData != null),
-				Body = (pop3Message.HtmlData == null) ? pop3Message.TextDataString : pop3Message.HtmlDataString,
-				Attachments = pop3Message.GetAttachments()
+				Bcc = mail.Bcc.ToStringSafe(),
+				CC = mail.Cc.ToStringSafe(),
+				From = mail.From.ToStringSafe(),
+				ReplyTo = mail.ReplyTo.ToStringSafe(),
+				Sender = mail.Sender.ToStringSafe(),
+				To = mail.To.ToStringSafe(),
+				Priority = mail.Importance.ToPriority(),
+				DateSent = mail.Date,
+				Subject = mail.Subject,
+				IsBodyHtml = (mail.HtmlData != null),
+				Body = (mail.HtmlData == null) ? mail.TextDataString : mail.HtmlDataString,
+				Attachments = mail.GetAttachments()
 			};
-			return m;
 		}
 
 		public static List<FileObject> GetAttachments(this SimpleMailMessage mail)
@@ -76,7 +75,7 @@ namespace Peldevio.Afx.WinService.Messages
 				fileName = fileName.Remove(fileName.LastIndexOf('.'), fileName.Length - fileName.LastIndexOf('.'));
 			}
 
-			var f = new FileObject()
+			return new FileObject()
 			{
 				Content = content,
 				Length = content.Length,
@@ -85,8 +84,6 @@ namespace Peldevio.Afx.WinService.Messages
 				Name = fileName,
 				FullName = fileName + '.' + extension
 			};
-
-			return f;
 		}
 
 		public static MailPriority ToPriority(this Importance importance)
