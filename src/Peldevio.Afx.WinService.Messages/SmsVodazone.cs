@@ -69,8 +69,7 @@ namespace Peldevio.Afx.WinService.Messages
 
 					if (ReplyOk(reply, "Status: ", out text))
 					{
-						var n = int.Parse(text);
-						var status = (eSMSMsgStatus)n;
+						var status = (eSMSMsgStatus)int.Parse(text);
 						error = status.ToString();
 
 						switch (status)
@@ -166,9 +165,9 @@ namespace Peldevio.Afx.WinService.Messages
 			return RequestGET("sendmsg", "to=" + Uri.EscapeDataString(cellNumber ?? "") + "&text=" + Uri.EscapeDataString(message ?? ""));
 		}
 
-		private string QueryMsg(string replyText) 
+		private string QueryMsg(string apiMsgID) 
 		{
-			return RequestGET("querymsg", "apimsgid=" + replyText);
+			return RequestGET("querymsg", "apimsgid=" + apiMsgID);
 		}
 
 		public string RequestGET(string action, string queryString) 
@@ -178,20 +177,17 @@ namespace Peldevio.Afx.WinService.Messages
 				var requestURL = string.Format("{0}{1}?user={2}&password={3}&api_id={4}", BaseUrl, action, Uri.EscapeDataString(UserName ?? ""), Uri.EscapeDataString(Password ?? ""), Uri.EscapeDataString(ApiID ?? ""));
 				requestURL += "&" + queryString;
       
-				var request = ((HttpWebRequest)WebRequest.Create(requestURL));
+				var request = (HttpWebRequest)WebRequest.Create(requestURL);
 				request.KeepAlive = false;
 				request.ProtocolVersion = HttpVersion.Version10;
 				request.Method = "GET";
 
-				var response = ((HttpWebResponse)request.GetResponse());
+				var response = request.GetResponse();
 
-				string result = "";
 				using (var reader = new System.IO.StreamReader(response.GetResponseStream()))
 				{
-					result = reader.ReadToEnd();
+					return reader.ReadToEnd();
 				}
-
-				return result;
 			} 
 				 
 			catch (Exception ex) 
