@@ -33,7 +33,7 @@ namespace Peldevio.Afx.WinService.Messages
 				UseDefaultCredentials = mailSetting.UseDefaultCredentials
 			};
 
-			if (!(mailSetting.UseDefaultCredentials) && !string.IsNullOrEmpty(mailSetting.UserName))
+			if (!mailSetting.UseDefaultCredentials && !string.IsNullOrEmpty(mailSetting.UserName))
 			{
 				// smtp server requires credentials
 				_sender.Credentials = new NetworkCredential(mailSetting.UserName, mailSetting.Password, mailSetting.Domain);

@@ -8,7 +8,7 @@ namespace Peldevio.Afx.WinService.Messages
 	using Peldevio.Afx.Services;
 
 	/// <summary>
-	/// A service to send message email messages using the various providers' APIs.
+	/// A service to send messages using the various providers' APIs.
 	/// </summary>
 	public abstract class MessageSender : Worker, IExecutable
 	{
@@ -52,9 +52,7 @@ namespace Peldevio.Afx.WinService.Messages
 					{
 						string error;
 
-						var shouldRun = ShouldRun(messages.Count, out error);
-
-						if (!shouldRun)
+						if (!ShouldRun(messages.Count, out error))
 						{
 							traceBuilder.AppendLine(error);
 						}
